@@ -128,7 +128,7 @@ namespace Telerik.Localization.Data
             if (i == null)
             {
                 throw new NotSupportedException(
-                    String.Format(Messages.NotSupportedType, item.GetType().Name));
+                    String.Format(Messages.NotSupportedType, item.GetType().Name, typeof(LocalizedItem).Name));
             }
 
             // A new item (state None) has no provider yet, so the ownership check is applied only
@@ -193,7 +193,7 @@ namespace Telerik.Localization.Data
             if (i == null)
             {
                 throw new NotSupportedException(
-                    String.Format(Messages.NotSupportedType, item.GetType().Name));
+                    String.Format(Messages.NotSupportedType, item.GetType().Name, typeof(LocalizedItem).Name));
             }
 
             if (i.Provider != this.odbProvider)
