@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data.Common;
 using System.Globalization;
 using Xunit;
 
@@ -86,9 +87,20 @@ namespace Telerik.Localization.Data.Tests
 
             Assert.Throws<ArgumentNullException>(() => provider.SaveItem(null));
             Assert.Contains("ForeignItem", Assert.Throws<NotSupportedException>(() => provider.SaveItem(new ForeignItem())).Message);
-            ILocalizedItem other = Start("/shop").GetItem(id, en);
+            DefaultProvider otherProvider = Start("/shop");
+            ILocalizedItem other = otherProvider.GetItem(id, en);
             Assert.Equal("Item belongs to other provider than its cache.",
                 Assert.Throws<InvalidOperationException>(() => provider.SaveItem(other)).Message);
+
+            // The database refuses the last row of a save: nothing of it stays, in the file or the item.
+            ILocalizedItem stale = provider.GetItem(id, en);
+            other.SetValue("late", "stored elsewhere");
+            otherProvider.SaveItem(other);
+            stale.SetValue("title", "Lost");
+            stale.SetValue("late", "collides");
+            Assert.ThrowsAny<DbException>(() => provider.SaveItem(stale));
+            Assert.Equal("Hello", stale.GetValue("title"));
+            Assert.Equal("Hello", Start("/shop").GetItem(id, en).GetValue("title"));
 
             ILocalizedItem longKey = provider.CreateItem(id, de);
             longKey.SetValue("short", "kept only in memory");
@@ -98,7 +110,7 @@ namespace Telerik.Localization.Data.Tests
             Assert.Throws<LengthException>(() => Store(longApplication, id, en, "title", "Hello"));
 
             Assert.Equal(1, Scalar("SELECT COUNT(*) FROM sf_Loc_Item"));
-            Assert.Equal(1, Scalar("SELECT COUNT(*) FROM sf_Loc_Data"));
+            Assert.Equal(2, Scalar("SELECT COUNT(*) FROM sf_Loc_Data"));
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Telerik.Localization.Data.Tests
         }
 
         [Fact]
-        public void DeleteItemLeavesOtherItemsAlone()
+        public void DeleteItemLeavesOtherItemsAndRefusesMissingOrForeignOnes()
         {
             DefaultProvider provider = StoreShop();
 

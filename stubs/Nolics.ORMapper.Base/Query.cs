@@ -17,7 +17,7 @@ namespace Nolics.ORMapper.Base
         private OdbDataProvider provider;
 
         /// <summary>
-        /// The provider that the last connection set is used when none is set.
+        /// When unset, the provider that the last NolicsHelper.SetConnection made.
         /// </summary>
         public OdbDataProvider Provider
         {
