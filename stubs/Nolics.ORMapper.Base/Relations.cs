@@ -55,6 +55,7 @@ namespace Nolics.ORMapper.Base
         private readonly string linkProperty;
         private bool loaded;
         private ObKey lastKey;
+        private Transaction lastTransaction;
 
         public Relation(IOdbClass parent, string linkProperty, bool loaded)
         {
@@ -70,11 +71,15 @@ namespace Nolics.ORMapper.Base
                 this.Load(fk);
             }
             this.RemoveAll(x => ((IOdbClass)x).CurrentState == OdbObjectStates.None);
-            IEnumerable<object> known = this.parent.Provider == null ? Enumerable.Empty<object>() : this.parent.Cache.Of(this.parent.Provider).Values;
-            if (this.parent.CurrentTransaction != null)
+            Transaction tran = this.parent.CurrentTransaction;
+            IEnumerable<object> known = tran == null ? Enumerable.Empty<object>() : tran.Objects;
+            // Children created in the parent's transaction reach the identity map only when it
+            // ends, so the map is searched only after the transaction has changed.
+            if (tran != this.lastTransaction && this.parent.Provider != null)
             {
-                known = this.parent.CurrentTransaction.Objects.Concat(known);
+                known = known.Concat(this.parent.Cache.Of(this.parent.Provider).Values);
             }
+            this.lastTransaction = tran;
             foreach (T child in known.OfType<T>().ToList())
             {
                 IOdbClass c = (IOdbClass)child;
