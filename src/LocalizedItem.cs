@@ -85,9 +85,9 @@ namespace Telerik.Localization.Data
 			{
 				// The loop walks a copy, so deleting children cannot alter the collection it is
 				// enumerating.
-				System.Collections.Generic.List<LocalizedData> temp = new System.Collections.Generic.List<LocalizedData>(Data_static);
-				foreach (LocalizedData foreignEmployee in temp)
-					tr.Delete(foreignEmployee);
+				System.Collections.Generic.List<LocalizedData> children = new System.Collections.Generic.List<LocalizedData>(Data_static);
+				foreach (LocalizedData child in children)
+					tr.Delete(child);
 			}
         }
 		
