@@ -26,7 +26,7 @@ namespace Telerik.Localization.Data
         {
             get
             {
-                return this.Parent as ILocalizedItem;
+                return this.Parent;
             }
         }
 
@@ -241,10 +241,10 @@ namespace Telerik.Localization.Data
             // For each field both the current and the original value are loaded. The original
             // values are the baseline that undo restores and that save compares against.
             this._org__Application = (string) serInfo.GetValue("Application", true);
-            this._fld__ItemID = (Guid) GuidValueAttribute.ValueFromDS(serInfo.GetValue("ItemID", false));
-            this._org__ItemID = (Guid) GuidValueAttribute.ValueFromDS(serInfo.GetValue("ItemID", true));
-            this._fld__CultureID = (int) IntegerValueAttribute.ValueFromDS(serInfo.GetValue("CultureID", false));
-            this._org__CultureID = (int) IntegerValueAttribute.ValueFromDS(serInfo.GetValue("CultureID", true));
+            this._fld__ItemID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ItemID", false));
+            this._org__ItemID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ItemID", true));
+            this._fld__CultureID = IntegerValueAttribute.ValueFromDS(serInfo.GetValue("CultureID", false));
+            this._org__CultureID = IntegerValueAttribute.ValueFromDS(serInfo.GetValue("CultureID", true));
             this._fld__Key = (string) serInfo.GetValue("KeyValue", false);
             this._org__Key = (string) serInfo.GetValue("KeyValue", true);
             this._fld__Value = (string) serInfo.GetValue("Value", false);

@@ -220,7 +220,7 @@ namespace Telerik.Localization.Data
         /// </summary>
         ObKey IOdbClass.GetPrimaryKey() {
             if (_fld__Application == null || _fld__ItemID == default(System.Guid) || _fld__CultureID == 0)
-                return new PrimaryKey((OdbDataProvider) null, DBNull.Value);
+                return new PrimaryKey(null, DBNull.Value);
 		    return new PrimaryKey(nn_provider,_fld__Application, _fld__ItemID, _fld__CultureID);
 		}
         #endregion

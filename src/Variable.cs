@@ -106,7 +106,7 @@ namespace Telerik.Localization.Data
 		#region IOdbClass Members
         ObKey IOdbClass.GetPrimaryKey() {
             if (_fld__Application == null || _fld__Name == null)
-                return new PrimaryKey((OdbDataProvider) null, DBNull.Value);
+                return new PrimaryKey(null, DBNull.Value);
 		    return new PrimaryKey(nn_provider, _fld__Application, _fld__Name);
 		}
         #endregion
